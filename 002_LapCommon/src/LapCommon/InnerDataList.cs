@@ -89,12 +89,12 @@ namespace LapCommon
             if (seekHelper == null)
                 seekHelper = defaultScope;
 
+            if (isProgressiveTime && mode == SearchMode.TIME)
+                absTimeMsOrDistanceMetric += unixtimeMsOrigin;
             if (absTimeMsOrDistanceMetric == seekHelper.preSerchIndexDigitValue && seekHelper.preSerchIndexDigitIndex != 0)
             {
                 return seekHelper.preSerchIndexDigitIndex;
             }
-            if (isProgressiveTime && mode == SearchMode.TIME)
-                absTimeMsOrDistanceMetric += unixtimeMsOrigin;
             if (absTimeMsOrDistanceMetric < 0)
                 return 0;
 
@@ -391,6 +391,7 @@ namespace LapCommon
 
             this.data = new List<float[]>(rowSize);
             parseBinaryBody(bin, fromUnixtimeMs, toUnixtimeMs);
+            setSearchMode(SearchMode.TIME);
         }
         /// <summary>
         /// BINからデータを読む
@@ -441,7 +442,11 @@ namespace LapCommon
             if (data.Count == 0)
                 return;
             if (dataRowCount > 0) dataRowCount--;
-            data[dataRowCount][idxDistBin] = 0;
+            else
+            {
+                data[0][idxDistBin] = 0;
+                unixtimeMsOrigin = data[0][idxProgTimeMs];
+            }
             for (int i = dataRowCount + 1; i < data.Count; i++)
             {
                 var row = data[i];
@@ -508,8 +513,8 @@ namespace LapCommon
                     float[] prev = data[i - 1];
 
                     //回転半径
-                    float[] prev2 = data[searchNearestIndexDigit(now[idxTime] + calcRofsMs)];
-                    float[] prev3 = data[searchNearestIndexDigit(now[idxTime] - calcRofsMs)];
+                    float[] prev2 = data[searchNearestIndexDigit(now[idxTime] + calcRofsMs, null, false)];
+                    float[] prev3 = data[searchNearestIndexDigit(now[idxTime] - calcRofsMs, null, false)];
                     double L1 = calcLen(idxDx, idxDy, prev3, now);
                     double L2 = calcLen(idxDx, idxDy, prev2, now);
                     double L3 = calcLen(idxDx, idxDy, prev2, prev3);
