@@ -5,9 +5,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using com.google.zxing;
-using com.google.zxing.common;
-using com.google.zxing.qrcode;
+using ZXing;
+using ZXing.Common;
+using ZXing.QrCode;
 using JUNKBOX.IO;
 
 namespace Dp3QrcodeReader
@@ -66,7 +66,7 @@ namespace Dp3QrcodeReader
             // of 1 polls almost continuously, and 100 ms is the backoff when no frame is ready.
             timer1.Stop();
             // カメラ画像をbmpにキャプチャ
-            Bitmap bmp = camera.Capture();
+            Bitmap bmp = camera?.Capture();
             if (bmp == null)
             {
                 timer1.Interval = 100;
@@ -125,12 +125,12 @@ namespace Dp3QrcodeReader
 
             LuminanceSource source;
             // Decoding reads bmp, while the frame is drawn into bytes.
-            source = new RGBLuminanceSource(bmp, bmp.Width, bmp.Height);
+            source = new BitmapLuminanceSource(bmp);
             BinaryBitmap bb = new BinaryBitmap(
-                new com.google.zxing.common.GlobalHistogramBinarizer(source));
+                new ZXing.Common.GlobalHistogramBinarizer(source));
             try
             {
-                // decode throws when no code is found. This is treated as "no result yet", and
+                // decode returns null when no code is found. This is treated as "no result yet", and
                 // scanning goes on.
                 result = reader.decode(bb);
             }
