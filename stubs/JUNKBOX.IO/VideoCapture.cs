@@ -70,7 +70,7 @@ namespace JUNKBOX.IO
     public class CaptureDevice
     {
         readonly string path;
-        Size size = Size.Empty;
+        Bitmap picture;
 
         public CaptureDevice(string path)
         {
@@ -82,23 +82,21 @@ namespace JUNKBOX.IO
             get { return Path.GetFileName(path); }
         }
 
+        /// <summary>Starts the camera: its picture is read once, at that size.</summary>
         public void Activate(Control panel, int width, int height)
         {
-            size = new Size(width, height);
+            picture = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            using (var image = Image.FromFile(path))
+            using (var g = Graphics.FromImage(picture))
+            {
+                g.DrawImage(image, 0, 0, width, height);
+            }
         }
 
-        /// <summary>Null until Activate, then a new 32 bpp frame of the picture at the activated size.</summary>
+        /// <summary>Null until Activate, then a new 32 bpp frame of the picture.</summary>
         public Bitmap Capture()
         {
-            if (size.IsEmpty)
-                return null;
-            var frame = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb);
-            using (var picture = Image.FromFile(path))
-            using (var g = Graphics.FromImage(frame))
-            {
-                g.DrawImage(picture, 0, 0, size.Width, size.Height);
-            }
-            return frame;
+            return picture == null ? null : new Bitmap(picture);
         }
     }
 }
