@@ -148,28 +148,30 @@ public class DerivedValueTests
         Assert.Equal(0, list.data[0][4]);
     }
 
-    // A 30 m circle driven anticlockwise at 21.6 km/h, rows every 100 ms.
-    static InnerDataList circle(float startMs)
+    // A 30 m circle driven anticlockwise, step radians a row, rows every 100 ms.
+    static InnerDataList circle(float startMs, double step)
     {
         var list = new InnerDataList();
         list.setLegends(Legends);
         for (int i = 0; i < 100; i++)
         {
-            double a = 0.02 * i;
+            double a = step * i;
             list.appendData(new float[] { startMs + 100 * i, (float)(30 * Math.Cos(a)), (float)(30 * Math.Sin(a)), 21.6f, 0, 0, 0 });
         }
         return list;
     }
 
     [Theory]
-    [InlineData(0)]
-    [InlineData(5000)]
-    public void RadiusAndLateralAccelerationOfACircle(float startMs)
+    [InlineData(0, 0.02)]
+    [InlineData(5000, 0.02)]
+    [InlineData(0, 0.15)] // points 400 ms apart span more than 200 m2; lateral G stops at 2
+    public void RadiusAndLateralAccelerationOfACircle(float startMs, double step)
     {
-        var list = circle(startMs);
+        var list = circle(startMs, step);
         list.calcRadiusAndLatyAcc();
+        double speed = 30 * step / 0.1;
         Assert.Equal(30, list.data[20][6], 1);
-        Assert.Equal(6.0 * 6 / 30 / 9.8, Math.Abs(list.data[80][5]), 2);
+        Assert.Equal(Math.Min(2, speed * speed / 30 / 9.8), Math.Abs(list.data[80][5]), 2);
     }
 
     [Fact]

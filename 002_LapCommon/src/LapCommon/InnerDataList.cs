@@ -525,7 +525,7 @@ namespace LapCommon
                     {
                         R = L1 * L2 * L3 / S0;
                     }
-                    if (S0 == 0 || S0 > carBodyLenXY)
+                    if (S0 == 0 || R > carBodyLenXY)
                     {
                         R = carBodyLenXY;
                     }
