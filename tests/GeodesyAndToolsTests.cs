@@ -120,6 +120,20 @@ public class UtilTests
         Assert.Equal(1797231426250, Util.getUnixtimeMs(dt));
         Assert.Equal(1797231426, Util.GetUnixTime(dt));
         Assert.Equal(dt, Util.GetDateTimeFromUnixTimeMs(1797231426250).ToUniversalTime());
+
+        // Local times count from UTC too, in a zone (read from TZ under Mono) nine hours ahead.
+        string tz = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            Assert.Equal(1797231426250, Util.getUnixtimeMs(Util.GetDateTimeFromUnixTimeMs(1797231426250)));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 }
 

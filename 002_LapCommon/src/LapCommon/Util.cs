@@ -7,7 +7,7 @@ namespace LapCommon
         static DateTime dt1970 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc); 
         public static double getUnixtimeMs(DateTime dt)
         {
-            TimeSpan tsSpan = new TimeSpan(dt.Ticks - dt1970.Ticks);
+            TimeSpan tsSpan = new TimeSpan(dt.ToUniversalTime().Ticks - dt1970.Ticks);
             return tsSpan.TotalMilliseconds;
         }
         public static DateTime GetDateTimeFromUnixTimeMs(long unixtime_ms)
