@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
@@ -30,6 +31,24 @@ public class QrcodeReaderTests
         {
             Environment.SetEnvironmentVariable("JUNKBOX_CAMERA_DIR", null);
             Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void WithoutACameraItSaysSoAndClosesAsCancel()
+    {
+        // Closes the message box, then the dialog.
+        var closer = new System.Windows.Forms.Timer { Interval = 500 };
+        closer.Tick += (s, e) => { foreach (var f in Application.OpenForms.Cast<Form>().ToList()) f.Close(); };
+        closer.Start();
+        try
+        {
+            using (var form = new Form_Dp3QrcodeReader())
+                Assert.Equal(DialogResult.Cancel, form.ShowDialog());
+        }
+        finally
+        {
+            closer.Dispose();
         }
     }
 }

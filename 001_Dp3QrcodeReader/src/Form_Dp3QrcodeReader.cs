@@ -66,7 +66,7 @@ namespace Dp3QrcodeReader
             // of 1 polls almost continuously, and 100 ms is the backoff when no frame is ready.
             timer1.Stop();
             // カメラ画像をbmpにキャプチャ
-            Bitmap bmp = camera?.Capture();
+            Bitmap bmp = camera.Capture();
             if (bmp == null)
             {
                 timer1.Interval = 100;
@@ -144,6 +144,7 @@ namespace Dp3QrcodeReader
             timer1.Start();
             if (result != null)
             {
+                timer1.Stop();
                 this.DialogResult = System.Windows.Forms.DialogResult.OK;
                 this.Close();
             }
@@ -178,7 +179,8 @@ namespace Dp3QrcodeReader
 
         private void Form_Dp3QrcodeReader_Shown(object sender, EventArgs e)
         {
-            if (this.isShown == false)
+            // With no camera there is nothing to poll, and the timer stays off.
+            if (this.isShown == false && camera != null)
             {
                 this.isShown = true;
                 timer1.Interval = 100;
