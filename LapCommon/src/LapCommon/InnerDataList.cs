@@ -250,7 +250,7 @@ namespace LapCommon
         public string ToCSV()
         {
             string ret = join(legends.ToArray()) + "\r\n";
-            foreach (var r in data) ret += join(r.ToArray()) + "\r\n";
+            foreach (var r in data) ret += join(r) + "\r\n";
 
             return ret;
         }
@@ -291,7 +291,6 @@ namespace LapCommon
             using (var memory = new MemoryStream())//Package
             using (BinaryWriter bw = new BinaryWriter(memory))
             {
-                int tr = saveIdx.Count;
                 int idxP = this.getIndex("progtime[ms]");
                 int idxY = this.getIndex("yMetric[m]");
                 int idxX = this.getIndex("xMetric[m]");

@@ -12,7 +12,7 @@ namespace LapCommon
         }
         public static DateTime GetDateTimeFromUnixTimeMs(long unixtime_ms)
         {
-            TimeSpan tsSpan = new TimeSpan(unixtime_ms * (long)(Math.Pow(10, 4)));
+            TimeSpan tsSpan = new TimeSpan(unixtime_ms * TimeSpan.TicksPerMillisecond);
             return (dt1970+ tsSpan).ToLocalTime();
         }
         public static long GetUnixTime(DateTime targetTime)
