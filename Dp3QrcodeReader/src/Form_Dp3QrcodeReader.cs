@@ -41,14 +41,14 @@ namespace Dp3QrcodeReader
 
             VideoCapture vc = new VideoCapture();
             devices = vc.Devices;
-            bool b = false;
+            bool hasCamera = false;
             foreach (CaptureDevice device in devices)
             {
-                b = true;
+                hasCamera = true;
                 comboBox1.Items.Add(device.Name);
             }
             // The reader and the first selection are set up only when a camera exists.
-            if (b)
+            if (hasCamera)
             {
                 this.reader = new QRCodeReader();
                 this.result = null;
@@ -89,14 +89,14 @@ namespace Dp3QrcodeReader
             {
                 bytes[cIndex2] = (byte)(bytes[cIndex2] / 2);         // 画素値を半分に
                 bytes[cIndex2 + 1] = (byte)(bytes[cIndex2 + 1] / 2); // 画素値を半分に
-                bytes[cIndex2 + 2] = (byte)255;             // 赤を足しこみ
+                bytes[cIndex2 + 2] = 255;                   // 赤を足しこみ
             }
             cIndex_base = ((120 + gap - 1) * 320 + (160 - gap)) * 4;
             for (cIndex2 = cIndex_base; cIndex2 < (120 + gap) * 320 * 4 - (160 - gap) * 4; cIndex2 += 4)
             {
                 bytes[cIndex2] = (byte)(bytes[cIndex2] / 2);         // 画素値を半分に
                 bytes[cIndex2 + 1] = (byte)(bytes[cIndex2 + 1] / 2); // 画素値を半分に
-                bytes[cIndex2 + 2] = (byte)255;             // 赤を足しこみ
+                bytes[cIndex2 + 2] = 255;                   // 赤を足しこみ
             }
             // A step of 320*4 moves down one row. This draws the left edge at x 70 for rows 30 to
             // 209. The next loop draws the right edge at x 250.
@@ -109,7 +109,7 @@ namespace Dp3QrcodeReader
                 }
                 bytes[cIndex2] = (byte)(bytes[cIndex2] / 2);         // 画素値を半分に
                 bytes[cIndex2 + 1] = (byte)(bytes[cIndex2 + 1] / 2); // 画素値を半分に
-                bytes[cIndex2 + 2] = (byte)255;             // 赤を足しこみ
+                bytes[cIndex2 + 2] = 255;                   // 赤を足しこみ
             }
             cIndex_base = (160 + gap) * 4 + (120 - gap) * 320 * 4;
             for (cIndex2 = cIndex_base; cIndex2 < (120 + gap) * 320 * 4; cIndex2 += 320 * 4)
@@ -120,7 +120,7 @@ namespace Dp3QrcodeReader
                 }
                 bytes[cIndex2] = (byte)(bytes[cIndex2] / 2);         // 画素値を半分に
                 bytes[cIndex2 + 1] = (byte)(bytes[cIndex2 + 1] / 2); // 画素値を半分に
-                bytes[cIndex2 + 2] = (byte)255;             // 赤を足しこみ
+                bytes[cIndex2 + 2] = 255;                   // 赤を足しこみ
             }
 
             LuminanceSource source;
@@ -139,7 +139,7 @@ namespace Dp3QrcodeReader
                 result = null;
             }
 
-            pictureBox1.Image = (System.Drawing.Image)VideoCapture.ByteArrayToBitmap(bytes, bmp);
+            pictureBox1.Image = VideoCapture.ByteArrayToBitmap(bytes, bmp);
 
             timer1.Start();
             if (result != null)
